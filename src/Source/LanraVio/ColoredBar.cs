@@ -398,6 +398,17 @@ namespace ColoredMoodBar13
 		Always
     }
 
+	// In the order of the temperature hediffs' stages, since CurStageIndex is cast to it
+	public enum TemperatureInjuryStage
+	{
+		Hidden,
+		Initial,
+		Minor,
+		Major,
+		Serious,
+		Deadly
+	}
+
 	public class TextureCache
     {
 		private Texture2D Texture;

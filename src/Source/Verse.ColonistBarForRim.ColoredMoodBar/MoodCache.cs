@@ -150,6 +150,8 @@ namespace ColoredMoodBar13
             {
                 ThresholdUpdateCounterMax = 10;
             }
+            // The first refresh reads the break thresholds
+            ThresholdUpdateCounter = ThresholdUpdateCounterMax + 1;
 
             UpdateRefreshRate();
         }
@@ -168,6 +170,80 @@ namespace ColoredMoodBar13
         public bool NeedsUpdate(Rect rect)
         {
             return (DateTime.UtcNow.Ticks - LastUpdated) / TimeSpan.TicksPerMillisecond > RefreshRate || rect != Rect;
+        }
+
+        public void Update(ref Rect rect, Pawn colonist, Map pawnMap, ref bool reordering, ColonistBar colonistBar, object drawer)
+        {
+            LastUpdated = DateTime.UtcNow.Ticks;
+            var rectChanged = rect != Rect;
+            Rect = rect;
+            Scale = colonistBar.Scale;
+            BarSizeY = colonistBar.Size.y;
+
+            var alpha = ApplyEntryInAnotherMapAlphaFactor(pawnMap, colonistBar.GetEntryRectAlpha(rect));
+            if (reordering)
+            {
+                alpha *= 0.5f;
+            }
+            var alphaChanged = alpha != EntryRectAlpha;
+            EntryRectAlpha = alpha;
+            DefaultColor = new Color(1f, 1f, 1f, EntryRectAlpha);
+            DefaultColor2 = new Color(1f, 1f, 1f, EntryRectAlpha * 0.8f);
+
+            Flag = colonist.Dead ? Find.Selector.SelectedObjects.Contains(colonist.Corpse) : Find.Selector.SelectedObjects.Contains(colonist);
+            IsCaravanMember = colonist.IsCaravanMember();
+            Caravan = colonist.GetCaravan();
+            IsCaravanSelected = Caravan != null && Find.WorldSelector.IsSelected(Caravan);
+
+            Thickness = rect.width <= 22f ? 2f : 3f;
+            SmallerRect = rect.ContractedBy(Thickness);
+            BiggerRect = rect.ContractedBy(-Thickness);
+            Rect2 = rect.ContractedBy(-2f * Scale);
+
+            Schedule = colonist.timetable?.CurrentAssignment ?? TimeAssignmentDefOf.Anything;
+
+            InCrypto = Main.Settings.CryptoIcon && colonist.ParentHolder is Building_CryptosleepCasket;
+            CryptoRect = rect;
+
+            PawnTextureSize = ColonistBarColonistDrawer.PawnTextureSize;
+            PawnTextureCameraOffset = ColonistBarColonistDrawer.PawnTextureCameraOffset;
+            PawnTexturePosition = GetPawnTextureRect(rect.position);
+            LabelPos = new Vector2(rect.center.x, rect.yMax - 4f * Scale);
+            LabelWidth = rect.width + colonistBar.SpaceBetweenColonistsHorizontal - 2f;
+            ShowExpanded = true;
+
+            var scale = Scale;
+            DoMood(colonist, ref rect);
+            DoIllness(colonist, ref rect, ref rectChanged, ref alphaChanged, ref scale);
+            DoBleeding(colonist, ref rect, ref rectChanged, ref alphaChanged, ref scale);
+            DoLoveRelations(colonist, ref rect, ref scale);
+            DoLabelVars(colonist);
+            InAggroMentalState = InMentalState = IsIdle = IsBurning = IsFleeing = IsAttacking = false;
+            DoIconVars(colonist);
+            DoWeaponVars(colonist, rect);
+
+            var breaking = HasMood && MoodLevel <= MoodLevel.Minor;
+            switch (Main.Settings.PortraitMode)
+            {
+                case PortraitMode.ShowNone:
+                    DrawPortrait = false;
+                    break;
+                case PortraitMode.ShowOnlyOnMap:
+                    DrawPortrait = OnCurrentMap;
+                    break;
+                case PortraitMode.ShowOnlyOnScreen:
+                    DrawPortrait = OnCurrentMap && Find.CameraDriver.CurrentViewRect.Contains(colonist.Position);
+                    break;
+                case PortraitMode.ShowOnlyBreaking:
+                    DrawPortrait = breaking;
+                    break;
+                case PortraitMode.ShowOnlyTroubled:
+                    DrawPortrait = breaking || Illness || BleedingSize > 0 || ThermalHot || ThermalCold || InMentalState || InAggroMentalState || IsIdle || IsBurning || IsFleeing || IsAttacking;
+                    break;
+                default:
+                    DrawPortrait = true;
+                    break;
+            }
         }
 
         private void DoLoveRelations(Pawn colonist, ref Rect rect, ref float scale)

@@ -117,7 +117,7 @@ namespace ColoredMoodBar13
                         switch (cache.MoodLevel)
                         {
                             // Draw break level indicator
-                            case MoodLevel.Stressless:
+                            case MoodLevel.Extreme:
                             case MoodLevel.Minor:
                             case MoodLevel.Major:
                             {
@@ -245,7 +245,7 @@ namespace ColoredMoodBar13
                 // Draw hot illness icon
                 if (cache.ThermalHot)
                 {
-                    if (cache.HotSeverity == TemperatureInjuryStage.Heatstroke || cache.HotSeverity == TemperatureInjuryStage.Deadly)
+                    if (cache.HotSeverity == TemperatureInjuryStage.Serious || cache.HotSeverity == TemperatureInjuryStage.Deadly)
                     {
                         cache.HotColor.a = Pulser.PulseBrightness(1f, 0.6f);
                     }
@@ -257,7 +257,7 @@ namespace ColoredMoodBar13
                 // Draw cold illness icon
                 if (cache.ThermalCold)
                 {
-                    if (cache.ColdSeverity == TemperatureInjuryStage.Heatstroke || cache.ColdSeverity == TemperatureInjuryStage.Deadly)
+                    if (cache.ColdSeverity == TemperatureInjuryStage.Serious || cache.ColdSeverity == TemperatureInjuryStage.Deadly)
                     {
                         cache.ColdColor.a = Pulser.PulseBrightness(1f, 0.6f);
                     }
@@ -269,7 +269,7 @@ namespace ColoredMoodBar13
                 // Draw bleeding icon
                 if (cache.BleedingSize > 0)
                 {
-                    if (cache.BleedingSize == 23f)
+                    if (cache.BleedingFlash)
                     {
                         GUI.color = new Color(1f, 1f, 1f, Pulser.PulseBrightness(1f, 0.6f));
                     }
@@ -319,7 +319,7 @@ namespace ColoredMoodBar13
             }
 
             // Draw label box
-            if (drawPortrait || hidingMode >= HidingMode.ShowNameBox)
+            if (drawPortrait || hidingMode >= HidingMode.ShowNameAndBox)
             {
                 if (cache.ShowExpanded)
                 {
