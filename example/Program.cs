@@ -1,6 +1,7 @@
 // Plays the game's part: loads the mod from the repository's root, sets up a map with colonists and draws the
 // colonist bar through the game's drawer, which Harmony hands to the mod; then prints what was drawn.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ColoredMoodBar13;
@@ -13,6 +14,11 @@ var root = AppContext.BaseDirectory;
 while (!File.Exists(Path.Combine(root, "About", "About.xml")))
 {
     root = Path.GetDirectoryName(root);
+}
+// Each run starts from the default settings.
+if (Directory.Exists(GenFilePaths.ConfigFolderPath))
+{
+    Directory.Delete(GenFilePaths.ConfigFolderPath, true);
 }
 LoadedModManager.LoadAllActiveMods(new ModContentPack(root, typeof(MoodPatchMod).Assembly));
 
@@ -53,3 +59,26 @@ void DrawBar(string title)
 }
 
 DrawBar("Colonist bar");
+
+// The player opens Options > Mod Settings: each frame draws the page; a click is an event at a point of a control
+// that the frame before drew.
+var mod = LoadedModManager.GetMod<MoodPatchMod>();
+List<GUI.DrawCall> Frame(Event input)
+{
+    GUI.Drawn.Clear();
+    Event.current = input;
+    mod.DoSettingsWindowContents(new Rect(0f, 0f, 800f, 2000f));
+    Event.current = new Event();
+    return GUI.Drawn.ToList();
+}
+List<GUI.DrawCall> Click(List<GUI.DrawCall> frame, string label, float at)
+{
+    var rect = frame.First(c => c.What == label).Rect;
+    return Frame(new Event { type = EventType.MouseDown, mousePosition = new Vector2(rect.x + rect.width * at, rect.center.y) });
+}
+var page = Click(Click(Click(Frame(new Event()), "Relationship Icon", 0.5f), "Extreme Break Color", 0.5f), "B", 0.8f);
+Console.WriteLine("== Settings page: clicked Relationship Icon, Extreme Break Color and its B slider at 80% ==");
+Console.WriteLine($"Relationship Icon: {Main.Settings.RelationIcon}; Extreme Break Color: {Main.Settings.Extreme}");
+Main.Settings.Write();
+DrawBar("Colonist bar after the settings page");
+Console.WriteLine($"Settings file: {LoadedModManager.GetSettingsFilename(mod.Content.PackageId, typeof(MoodPatchSettings))}");
