@@ -109,6 +109,26 @@ namespace ColoredMoodBar13
                 new HarmonyMethod(typeof(MoodPatch), nameof(MoodPatch.CGColonistBarColonistDrawerPrefix)));
             harmony.Patch(AccessTools.Method(typeof(ColonistBar), "MarkColonistsDirty"),
                 new HarmonyMethod(typeof(MoodPatch), nameof(MoodPatch.CGMarkColonistsDirty)));
+
+            // Colony Groups draws the colonist bar and its group windows with its own drawers
+            var colonyGroupsActive = ModsConfig.IsActive("derekbickley.ltocolonygroupsfinal");
+            CGModSettings = colonyGroupsActive ? AccessTools.TypeByName("TacticalGroups.TacticalGroupsSettings") : null;
+            CGColonistBarColonistDrawer = colonyGroupsActive ? AccessTools.TypeByName("TacticalGroups.TacticalGroups_ColonistBarColonistDrawer") : null;
+            if (colonyGroupsActive)
+            {
+                harmony.Patch(AccessTools.Method(CGColonistBarColonistDrawer, "DrawColonist"),
+                    new HarmonyMethod(typeof(MoodPatch), nameof(MoodPatch.CGColonistBarColonistDrawerPrefix)));
+                harmony.Patch(AccessTools.Method("TacticalGroups.ColonistGroup:DrawColonist"),
+                    new HarmonyMethod(typeof(MoodPatch), nameof(MoodPatch.CGColonistGroupPrefix)));
+                harmony.Patch(AccessTools.Method("TacticalGroups.TacticalColonistBar:MarkColonistsDirty"),
+                    new HarmonyMethod(typeof(MoodPatch), nameof(MoodPatch.CGMarkColonistsDirty)));
+            }
+
+            // Pawn Badges and Job In Bar draw after the colonist, which the mod's prefix skips
+            BadgeActive = ModsConfig.IsActive("saucypigeon.pawnbadge");
+            BadgePatchMethod = BadgeActive ? AccessTools.Method("RR_PawnBadge.RimWorld_ColonistBarColonistDrawer_DrawColonist:Postfix") : null;
+            JIBActive = ModsConfig.IsActive("dark.jobinbar");
+            JIBPatchMethod = JIBActive ? AccessTools.Method("JobInBar.ColonistBarColonistDrawer_DrawColonist_Patch:Postfix") : null;
         }
 
         // One id for a pair of pawns, whichever comes first

@@ -211,6 +211,17 @@ namespace ColoredMoodBar13
             LabelPos = new Vector2(rect.center.x, rect.yMax - 4f * Scale);
             LabelWidth = rect.width + colonistBar.SpaceBetweenColonistsHorizontal - 2f;
             ShowExpanded = true;
+            if (Main.CGColonistBarColonistDrawer != null && !(drawer is ColonistBarColonistDrawer))
+            {
+                PawnScale = (float)Main.CGModSettings.GetField("PawnScale").GetValue(Main.CGModSettingsInstance);
+                PawnTexturePosition = GetPawnTextureRectCG(rect.position);
+                PawnTextureCameraOffset = (Vector3)Main.CGColonistBarColonistDrawer.GetField("PawnTextureCameraOffset").GetValue(null);
+                if (drawer.GetType() != Main.CGColonistBarColonistDrawer)
+                {
+                    // A group window shows names only when expanded
+                    ShowExpanded = (bool)drawer.GetType().GetField("ShowExpanded").GetValue(drawer);
+                }
+            }
 
             var scale = Scale;
             DoMood(colonist, ref rect);
