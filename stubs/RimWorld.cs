@@ -110,9 +110,9 @@ namespace RimWorld
 
     public class Need
     {
+        // Levels of the needs the mod reads run from 0 to 1.
         public float CurLevel;
-        public float MaxLevel = 1f;
-        public float CurLevelPercentage => CurLevel / MaxLevel;
+        public float CurLevelPercentage => CurLevel;
     }
 
     public class Need_Mood : Need

@@ -72,7 +72,6 @@ namespace UnityEngine
         public static float Floor(float f) => (float)Math.Floor(f);
         public static float Ceil(float f) => (float)Math.Ceiling(f);
         public static float Sin(float f) => (float)Math.Sin(f);
-        public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
     }
 
     public class Object
