@@ -264,13 +264,14 @@ namespace ColoredMoodBar13.Tests
         [Fact]
         public void CacheIsRebuiltAfterTheRefreshRateOrWhenTheRectMoves()
         {
+            Main.Settings.RefreshRate = 500;
             var pawn = Game.Colonist(0.95f);
             Game.Draw(pawn);
             pawn.needs.mood.CurLevel = 0.5f;
             Assert.Contains(Game.Draw(pawn), c => c.Texture == Main.happyTex);
             Assert.Contains(Game.Draw(pawn, rect: new Rect(96f, 8f, 48f, 48f)), c => c.Texture == Main.neutralTex);
             pawn.needs.mood.CurLevel = 0.3f;
-            Thread.Sleep(200);
+            Thread.Sleep(600);
             Assert.Contains(Game.Draw(pawn, rect: new Rect(96f, 8f, 48f, 48f)), c => c.Texture == Main.minorBreakTex);
 
             Find.ColonistBar.MarkColonistsDirty();
@@ -279,7 +280,7 @@ namespace ColoredMoodBar13.Tests
             Main.Settings.ForcePortrait = true;
             var portrait = Game.Draw(pawn).Single(c => c.What.StartsWith("portrait of")).What;
             pawn.Drafted = true;
-            Thread.Sleep(200);
+            Thread.Sleep(600);
             Assert.NotEqual(portrait, Game.Draw(pawn).Single(c => c.What.StartsWith("portrait of")).What);
         }
     }
