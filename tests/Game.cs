@@ -19,19 +19,18 @@ namespace ColoredMoodBar13.Tests
 {
     public static class Game
     {
-        public static readonly string Root;
         public static readonly Map Map = new Map();
         private static int nextId = 1;
 
         static Game()
         {
             GenFilePaths.ConfigFolderPath = Path.Combine(Path.GetTempPath(), "ColoredMoodBarTests" + Guid.NewGuid().ToString("N"));
-            Root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(Root, "About", "About.xml")))
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "About", "About.xml")))
             {
-                Root = Path.GetDirectoryName(Root);
+                root = Path.GetDirectoryName(root);
             }
-            LoadedModManager.LoadAllActiveMods(new ModContentPack(Root, typeof(MoodPatchMod).Assembly));
+            LoadedModManager.LoadAllActiveMods(new ModContentPack(root, typeof(MoodPatchMod).Assembly));
             Find.CurrentMap = Map;
         }
 
