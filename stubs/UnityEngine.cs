@@ -107,6 +107,13 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height)
         {
         }
+        public bool Resize(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+            pixels = new Color[width * height];
+            return true;
+        }
         public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
         public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void Apply()

@@ -50,6 +50,8 @@ namespace ColoredMoodBar13.Tests
             Assert.Equal(PortraitMode.ShowAll, settings.PortraitMode);
             Assert.Equal(settings.DefaultHappy, settings.Happy);
             Assert.Equal(150, settings.RefreshRate);
+            var fill = Game.Draw(Game.Colonist(0.95f)).Single(c => c.Texture == Main.happyTex);
+            Assert.Equal(settings.DefaultHappy, ((Texture2D)fill.Texture).GetPixel(0, 0));
         }
 
         [Fact]

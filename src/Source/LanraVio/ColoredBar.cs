@@ -312,6 +312,18 @@ namespace ColoredMoodBar13
 				settings.WeaponShowMode = WeaponShowMode.Drafted;
 				settings.WeaponShowScale = 1f;
 				settings.WeaponPlacementOffset = -10;
+				UnityEngine.Object.Destroy(Main.extremeBreakTex);
+				Main.extremeBreakTex = SolidColorMaterials.NewSolidColorTexture(settings.Extreme);
+				UnityEngine.Object.Destroy(Main.majorBreakTex);
+				Main.majorBreakTex = SolidColorMaterials.NewSolidColorTexture(settings.Major);
+				UnityEngine.Object.Destroy(Main.minorBreakTex);
+				Main.minorBreakTex = SolidColorMaterials.NewSolidColorTexture(settings.Minor);
+				UnityEngine.Object.Destroy(Main.neutralTex);
+				Main.neutralTex = SolidColorMaterials.NewSolidColorTexture(settings.Neutral);
+				UnityEngine.Object.Destroy(Main.contentTex);
+				Main.contentTex = SolidColorMaterials.NewSolidColorTexture(settings.Content);
+				UnityEngine.Object.Destroy(Main.happyTex);
+				Main.happyTex = SolidColorMaterials.NewSolidColorTexture(settings.Happy);
 				Main.MoodCache.Clear();
 			}
 			listingStandard.Gap();
@@ -429,6 +441,7 @@ namespace ColoredMoodBar13
                 {
 					return Texture;
                 }
+				Texture.Resize(Width, Height);
             } else
             {
 				Texture = new Texture2D(Width, Height);
