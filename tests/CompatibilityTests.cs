@@ -35,11 +35,11 @@ namespace ColoredMoodBar13.Tests
             new ColonistGroup { ShowExpanded = false }.DrawColonist(Entry, pawn, Game.Map, false);
             Assert.Contains(GUI.Drawn, c => c.Texture == Main.minorBreakTex);
             Assert.DoesNotContain(GUI.Drawn, c => c.What == pawn.LabelShortCap);
-            Assert.True(Main.MoodCache2.ContainsKey(pawn.thingIDNumber));
+            Assert.True(Main.GroupMoodCache.ContainsKey(pawn.thingIDNumber));
 
             var bar = new TacticalColonistBar();
             bar.MarkColonistsDirty();
-            Assert.Empty(Main.MoodCache2);
+            Assert.Empty(Main.GroupMoodCache);
             Assert.True(bar.EntriesDirty);
         }
 

@@ -114,23 +114,23 @@ namespace ColoredMoodBar13
 
 			PortraitModes = new Dictionary<string, PortraitMode>();
 
-			foreach (PortraitMode js in Enum.GetValues(typeof(PortraitMode)))
+			foreach (PortraitMode mode in Enum.GetValues(typeof(PortraitMode)))
 			{
-				PortraitModes.Add(Enum.GetName(typeof(PortraitMode), js), js);
+				PortraitModes.Add(Enum.GetName(typeof(PortraitMode), mode), mode);
 			}
 
 			HidingModes = new Dictionary<string, HidingMode>();
 
-			foreach (HidingMode js in Enum.GetValues(typeof(HidingMode)))
+			foreach (HidingMode mode in Enum.GetValues(typeof(HidingMode)))
 			{
-				HidingModes.Add(Enum.GetName(typeof(HidingMode), js), js);
+				HidingModes.Add(Enum.GetName(typeof(HidingMode), mode), mode);
 			}
 
 			WeaponShowModes = new Dictionary<string, WeaponShowMode>();
 
-			foreach (WeaponShowMode js in Enum.GetValues(typeof(WeaponShowMode)))
+			foreach (WeaponShowMode mode in Enum.GetValues(typeof(WeaponShowMode)))
 			{
-				WeaponShowModes.Add(Enum.GetName(typeof(WeaponShowMode), js), js);
+				WeaponShowModes.Add(Enum.GetName(typeof(WeaponShowMode), mode), mode);
 			}
 		}
 

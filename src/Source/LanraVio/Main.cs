@@ -14,7 +14,7 @@ namespace ColoredMoodBar13
         public static MoodPatchSettings Settings;
 
         public static Dictionary<int, MoodCache> MoodCache = new Dictionary<int, MoodCache>();
-        public static Dictionary<int, MoodCache> MoodCache2 = new Dictionary<int, MoodCache>();
+        public static Dictionary<int, MoodCache> GroupMoodCache = new Dictionary<int, MoodCache>();
         public static Dictionary<long, LoveRelation> LoveRelations = new Dictionary<long, LoveRelation>();
         public static Dictionary<Rect, TextureCache> TextureCache = new Dictionary<Rect, TextureCache>();
         public static Dictionary<string, string> pawnLabelsCache = new Dictionary<string, string>();

@@ -20,7 +20,7 @@ namespace ColoredMoodBar13
         public float CurrentMoodLevelPercent;
         public MoodLevel MoodLevel;
         public Texture2D MoodTexture;
-        public bool Flag;
+        public bool IsSelected;
 
         public float EntryRectAlpha;
 
@@ -29,7 +29,7 @@ namespace ColoredMoodBar13
         public Rect BiggerRect;
         public float Thickness;
 
-        public Rect Position;
+        public Rect MoodRect;
 
         public Rect BleedingRect;
         public float BleedingSize;
@@ -45,9 +45,9 @@ namespace ColoredMoodBar13
         public Color GenderColor;
 
         public Color DefaultColor;
-        public Color DefaultColor2;
+        public Color IconColor;
 
-        public Rect Rect2;
+        public Rect SelectionRect;
         public Rect PawnTexturePosition;
         public Vector2 LabelPos;
 
@@ -86,9 +86,9 @@ namespace ColoredMoodBar13
         public string PawnLabel;
         public bool DraftedChanged;
         public Rect LabelRect;
-        public Rect LabelRect2;
-        public Rect LabelRect3;
-        public Rect LabelRect4;
+        public Rect LabelTextRect;
+        public Rect HealthBarRect;
+        public Rect HealthBarFillRect;
         public Rect LabelRect5;
         public Rect DraftLine;
 
@@ -188,9 +188,9 @@ namespace ColoredMoodBar13
             var alphaChanged = alpha != EntryRectAlpha;
             EntryRectAlpha = alpha;
             DefaultColor = new Color(1f, 1f, 1f, EntryRectAlpha);
-            DefaultColor2 = new Color(1f, 1f, 1f, EntryRectAlpha * 0.8f);
+            IconColor = new Color(1f, 1f, 1f, EntryRectAlpha * 0.8f);
 
-            Flag = colonist.Dead ? Find.Selector.SelectedObjects.Contains(colonist.Corpse) : Find.Selector.SelectedObjects.Contains(colonist);
+            IsSelected = colonist.Dead ? Find.Selector.SelectedObjects.Contains(colonist.Corpse) : Find.Selector.SelectedObjects.Contains(colonist);
             IsCaravanMember = colonist.IsCaravanMember();
             Caravan = colonist.GetCaravan();
             IsCaravanSelected = Caravan != null && Find.WorldSelector.IsSelected(Caravan);
@@ -198,7 +198,7 @@ namespace ColoredMoodBar13
             Thickness = rect.width <= 22f ? 2f : 3f;
             SmallerRect = rect.ContractedBy(Thickness);
             BiggerRect = rect.ContractedBy(-Thickness);
-            Rect2 = rect.ContractedBy(-2f * Scale);
+            SelectionRect = rect.ContractedBy(-2f * Scale);
 
             Schedule = colonist.timetable?.CurrentAssignment ?? TimeAssignmentDefOf.Anything;
 
@@ -360,21 +360,21 @@ namespace ColoredMoodBar13
                 LabelRect.y -= 4f;
             }
             var rect = new Rect(LabelRect.center.x - labelWidth / 2, (LabelRect.y - 2), labelWidth, 100);
-            LabelRect2 = rect;
-            float num3 = Prefs.UIScale / 2f;
-            if ((Prefs.UIScale > 1f) && (Math.Abs((float)(num3 - Mathf.Floor(num3))) > float.Epsilon))
+            LabelTextRect = rect;
+            float halfUIScale = Prefs.UIScale / 2f;
+            if ((Prefs.UIScale > 1f) && (Math.Abs((float)(halfUIScale - Mathf.Floor(halfUIScale))) > float.Epsilon))
             {
-                LabelRect2.xMin = Widgets.AdjustCoordToUIScalingFloor(rect.xMin);
-                LabelRect2.yMin = Widgets.AdjustCoordToUIScalingFloor(rect.yMin);
-                LabelRect2.xMax = Widgets.AdjustCoordToUIScalingCeil(rect.xMax + 0.00001f);
-                LabelRect2.yMax = Widgets.AdjustCoordToUIScalingCeil(rect.yMax + 0.00001f);
+                LabelTextRect.xMin = Widgets.AdjustCoordToUIScalingFloor(rect.xMin);
+                LabelTextRect.yMin = Widgets.AdjustCoordToUIScalingFloor(rect.yMin);
+                LabelTextRect.xMax = Widgets.AdjustCoordToUIScalingCeil(rect.xMax + 0.00001f);
+                LabelTextRect.yMax = Widgets.AdjustCoordToUIScalingCeil(rect.yMax + 0.00001f);
             }
             if (HealthLevelPercent < 0.999f)
             {
-                var rect2 = LabelRect.ContractedBy(1);
-                LabelRect3 = rect2;
-                LabelRect4 = rect2;
-                LabelRect4.width *= HealthLevelPercent;
+                var healthBarRect = LabelRect.ContractedBy(1);
+                HealthBarRect = healthBarRect;
+                HealthBarFillRect = healthBarRect;
+                HealthBarFillRect.width *= HealthLevelPercent;
             }
             if (IsDrafted)
             {
@@ -405,15 +405,15 @@ namespace ColoredMoodBar13
             }
             LabelRect = new Rect(LabelPos.x - ((labelWidth / 2) + 4), LabelPos.y, labelWidth + 8, 12);
             var rect = new Rect(0, 0, LabelRect.width, LabelRect.height);
-            var rect2 = new Rect(rect.center.x - labelWidth / 2, (rect.y - 2), labelWidth, 100);
-            var rect5 = rect2;
-            float num3 = Prefs.UIScale / 2f;
-            if ((Prefs.UIScale > 1f) && (Math.Abs((float)(num3 - Mathf.Floor(num3))) > float.Epsilon))
+            var textRect = new Rect(rect.center.x - labelWidth / 2, (rect.y - 2), labelWidth, 100);
+            var scaledTextRect = textRect;
+            float halfUIScale = Prefs.UIScale / 2f;
+            if ((Prefs.UIScale > 1f) && (Math.Abs((float)(halfUIScale - Mathf.Floor(halfUIScale))) > float.Epsilon))
             {
-                rect5.xMin = Widgets.AdjustCoordToUIScalingFloor(rect2.xMin);
-                rect5.yMin = Widgets.AdjustCoordToUIScalingFloor(rect2.yMin);
-                rect5.xMax = Widgets.AdjustCoordToUIScalingCeil(rect2.xMax + 0.00001f);
-                rect5.yMax = Widgets.AdjustCoordToUIScalingCeil(rect2.yMax + 0.00001f);
+                scaledTextRect.xMin = Widgets.AdjustCoordToUIScalingFloor(textRect.xMin);
+                scaledTextRect.yMin = Widgets.AdjustCoordToUIScalingFloor(textRect.yMin);
+                scaledTextRect.xMax = Widgets.AdjustCoordToUIScalingCeil(textRect.xMax + 0.00001f);
+                scaledTextRect.yMax = Widgets.AdjustCoordToUIScalingCeil(textRect.yMax + 0.00001f);
             }
 
             if (LabelTexture == null)
@@ -429,15 +429,15 @@ namespace ColoredMoodBar13
             GUI.DrawTexture(rect, TexUI.GrayTextBG);
             if (HealthLevelPercent < 0.999f)
             {
-                var rect3 = rect.ContractedBy(1);
-                var rect4 = rect3;
-                rect4.width *= healthLevelPercent;
-                GUI.DrawTexture(rect3, BaseContent.ClearTex);
-                GUI.DrawTexture(rect4, GenMapUI2.OverlayHealthTex);
+                var healthBarRect = rect.ContractedBy(1);
+                var healthBarFillRect = healthBarRect;
+                healthBarFillRect.width *= healthLevelPercent;
+                GUI.DrawTexture(healthBarRect, BaseContent.ClearTex);
+                GUI.DrawTexture(healthBarFillRect, GenMapUI2.OverlayHealthTex);
             }
             GUI.color = PawnNameColor;
             Text.Anchor = TextAnchor.UpperCenter;
-            GUI.Label(rect5, PawnLabel, Text.CurFontStyle);
+            GUI.Label(scaledTextRect, PawnLabel, Text.CurFontStyle);
             if (IsDrafted)
             {
                 GUI.DrawTexture(new Rect(rect.center.x - labelWidth / 2, (rect.y + 11f), labelWidth, 1f), BaseContent.WhiteTex);
@@ -631,18 +631,18 @@ namespace ColoredMoodBar13
                             if (hediff.def == HediffDefOf.PregnantHuman)
                             {
                                 IsPregnant = true;
-                                var sev2 = hediff.Severity;
-                                if (sev2 < 0.333)
+                                var pregnancySeverity = hediff.Severity;
+                                if (pregnancySeverity < 0.333)
                                 {
                                     PregnantSeverity = 1;
                                     PregnantColor = new Color(0f, 1f, 0f, EntryRectAlpha);
                                 }
-                                else if (sev2 > 0.95)
+                                else if (pregnancySeverity > 0.95)
                                 {
                                     PregnantSeverity = 4;
                                     PregnantColor = new Color(1f, 0f, 0f);
                                 }
-                                else if (sev2 > 0.666)
+                                else if (pregnancySeverity > 0.666)
                                 {
                                     PregnantSeverity = 3;
                                     PregnantColor = new Color(1f, 0f, 0f, EntryRectAlpha);
@@ -738,7 +738,7 @@ namespace ColoredMoodBar13
             }
 
             var size = 16 * scale;
-            var size2 = size / 2;
+            var halfSize = size / 2;
             var x = rect.x;
             var y = rect.y;
             if (((IsPregnant && (rectChanged || diffPregnant == false)) ||
@@ -760,13 +760,13 @@ namespace ColoredMoodBar13
 
                 if (ThermalHot)
                 {
-                    HotRect = new Rect(x, y, size2, size);
-                    x += size2;
+                    HotRect = new Rect(x, y, halfSize, size);
+                    x += halfSize;
                 }
 
                 if (ThermalCold)
                 {
-                    ColdRect = new Rect(x, y, size2, size);
+                    ColdRect = new Rect(x, y, halfSize, size);
                 }
             }
 
@@ -798,18 +798,18 @@ namespace ColoredMoodBar13
 
             if (Main.Settings.BleedingIcon && colonist.health.hediffSet.BleedRateTotal > 0f)
             {
-                int num = HealthUtility.TicksUntilDeathDueToBloodLoss(colonist);
+                int ticksUntilDeath = HealthUtility.TicksUntilDeathDueToBloodLoss(colonist);
                 BleedingFlash = false;
-                if (num < 7500)
+                if (ticksUntilDeath < 7500)
                 {
                     BleedingSize = 20f * scale;
                     BleedingFlash = true;
                 }
-                else if (num < 20000)
+                else if (ticksUntilDeath < 20000)
                 {
                     BleedingSize = 20f * scale;
                 }
-                else if (num < 60000)
+                else if (ticksUntilDeath < 60000)
                 {
                     BleedingSize = 16f * scale;
                 }
@@ -833,19 +833,19 @@ namespace ColoredMoodBar13
             if (colonist.needs?.mood != null)
             {
                 HasMood = true;
-                var desiredMood = colonist.needs.mood.CurLevel;
+                var currentMood = colonist.needs.mood.CurLevel;
 
                 CurrentMoodLevelPercent = colonist.needs.mood.CurLevelPercentage;
 
                 // Height of mood box
 
-                Position = rect.ContractedBy(2);
+                MoodRect = rect.ContractedBy(2);
 
-                float newHeight = (Position.height) * CurrentMoodLevelPercent;
+                float newHeight = (MoodRect.height) * CurrentMoodLevelPercent;
 
-                Position.yMin = Position.yMax - newHeight;
+                MoodRect.yMin = MoodRect.yMax - newHeight;
 
-                Position.height = newHeight;
+                MoodRect.height = newHeight;
 
                 if (ThresholdUpdateCounter > ThresholdUpdateCounterMax)
                 {
@@ -863,31 +863,31 @@ namespace ColoredMoodBar13
                     ThresholdUpdateCounter++;
                 }
 
-                if (desiredMood <= BreakThresholdExtreme)
+                if (currentMood <= BreakThresholdExtreme)
                 {
                     MoodLevel = MoodLevel.Extreme;
                     MoodTexture = Main.extremeBreakTex;
                     MoodColor = Main.Settings.Extreme;
                 }
-                else if (desiredMood <= BreakThresholdMajor)
+                else if (currentMood <= BreakThresholdMajor)
                 {
                     MoodLevel = MoodLevel.Major;
                     MoodTexture = Main.majorBreakTex;
                     MoodColor = Main.Settings.Major;
                 }
-                else if (desiredMood <= MentalBreakThreshold)
+                else if (currentMood <= MentalBreakThreshold)
                 {
                     MoodLevel = MoodLevel.Minor;
                     MoodTexture = Main.minorBreakTex;
                     MoodColor = Main.Settings.Minor;
                 }
-                else if (desiredMood <= 0.65f)
+                else if (currentMood <= 0.65f)
                 {
                     MoodLevel = MoodLevel.Neutral;
                     MoodTexture = Main.neutralTex;
                     MoodColor = Main.Settings.Neutral;
                 }
-                else if (desiredMood <= 0.9f)
+                else if (currentMood <= 0.9f)
                 {
                     MoodLevel = MoodLevel.Content;
                     MoodTexture = Main.contentTex;
@@ -950,10 +950,10 @@ namespace ColoredMoodBar13
             var x = pos.x;
             var y = pos.y;
             var size = (float)Main.CGModSettings.GetField("PawnBoxHeight").GetValue(Main.CGModSettingsInstance);
-            var size2 = size * 1.630435f;
-            var size3 = new Vector2(size, size2) * Scale;
-            var rect = new Rect((float)(x + 1.0), (float)(y - (size3.y - BarSizeY) - 1.0), size3.x, size3.y).ContractedBy(1);
-            if (((float)Main.CGModSettings.GetField("PawnCameraOffsetZ").GetValue(Main.CGModSettingsInstance)) < 0 && size2 < BarSizeY)
+            var portraitHeight = size * 1.630435f;
+            var portraitSize = new Vector2(size, portraitHeight) * Scale;
+            var rect = new Rect((float)(x + 1.0), (float)(y - (portraitSize.y - BarSizeY) - 1.0), portraitSize.x, portraitSize.y).ContractedBy(1);
+            if (((float)Main.CGModSettings.GetField("PawnCameraOffsetZ").GetValue(Main.CGModSettingsInstance)) < 0 && portraitHeight < BarSizeY)
             {
                 var v = (Vector3)Main.CGColonistBarColonistDrawer.GetField("PawnTextureCameraOffset").GetValue(null);
                 v.z = 0f;

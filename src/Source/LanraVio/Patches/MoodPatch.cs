@@ -30,13 +30,13 @@ namespace ColoredMoodBar13
             ref bool reordering)
         {
             bool highlight = false;
-            return DrawColonist(__instance, ref rect, ref colonist, ref pawnMap, ref highlight, ref reordering, Main.MoodCache2);
+            return DrawColonist(__instance, ref rect, ref colonist, ref pawnMap, ref highlight, ref reordering, Main.GroupMoodCache);
         }
 
         public static bool CGMarkColonistsDirty(object __instance)
         {
             Main.MoodCache.Clear();
-            Main.MoodCache2.Clear();
+            Main.GroupMoodCache.Clear();
             Main.LoveRelations.Clear();
             return true;
         }
@@ -74,7 +74,7 @@ namespace ColoredMoodBar13
             }
             else
             {
-                cache.Flag = dead ? Find.Selector.SelectedObjects.Contains(colonist.Corpse) : Find.Selector.SelectedObjects.Contains(colonist);
+                cache.IsSelected = dead ? Find.Selector.SelectedObjects.Contains(colonist.Corpse) : Find.Selector.SelectedObjects.Contains(colonist);
             }
 
             bool drawPortrait = cache.DrawPortrait;
@@ -110,7 +110,7 @@ namespace ColoredMoodBar13
                 // Draw mood
                 if (cache.HasMood)
                 {
-                    GUI.DrawTexture(cache.Position, cache.MoodTexture);
+                    GUI.DrawTexture(cache.MoodRect, cache.MoodTexture);
 
                     if (Main.Settings.BreakBox)
                     {
@@ -176,13 +176,13 @@ namespace ColoredMoodBar13
                     GUI.DrawTexture(rect, tex);
                 }
 
-                if (cache.Flag && !WorldRendererUtility.WorldRenderedNow)
+                if (cache.IsSelected && !WorldRendererUtility.WorldRenderedNow)
                 {
-                    DrawSelectionOverlayOnGUI(colonist, ref cache.Rect2, cache);
+                    DrawSelectionOverlayOnGUI(colonist, ref cache.SelectionRect, cache);
                 }
                 else if (WorldRendererUtility.WorldRenderedNow && cache.IsCaravanMember && cache.IsCaravanSelected)
                 {
-                    DrawCaravanSelectionOverlayOnGUI(cache.Caravan, ref cache.Rect2, cache);
+                    DrawCaravanSelectionOverlayOnGUI(cache.Caravan, ref cache.SelectionRect, cache);
                 }
             }
 
@@ -209,7 +209,7 @@ namespace ColoredMoodBar13
                 else if (cache.IconsToDraw.Count > 0)
                 {
                     // Draw colonist icons
-                    GUI.color = cache.DefaultColor2;
+                    GUI.color = cache.IconColor;
                     DrawIcons(ref rect, cache);
                     GUI.color = oldColor;
                 }
@@ -365,7 +365,7 @@ namespace ColoredMoodBar13
             Vector2 pos = new Vector2(rect.x + 1f, rect.yMax - size - 1);
             foreach (IconDrawCall drawCall in cache.IconsToDraw)
             {
-                GUI.color = drawCall.color ?? cache.DefaultColor2;
+                GUI.color = drawCall.color ?? cache.IconColor;
                 DrawIcon(drawCall.texture, ref pos, ref size, drawCall.tooltip);
                 GUI.color = Color.white;
             }
@@ -391,19 +391,19 @@ namespace ColoredMoodBar13
             {
                 thing = colonist.Corpse;
             }
-            float num = 0.4f * cache.Scale;
-            Vector2 size = new Vector2(SelectionDrawerUtility.SelectedTexGUI.width * num, SelectionDrawerUtility.SelectedTexGUI.height * num);
+            float selectedTexScale = 0.4f * cache.Scale;
+            Vector2 size = new Vector2(SelectionDrawerUtility.SelectedTexGUI.width * selectedTexScale, SelectionDrawerUtility.SelectedTexGUI.height * selectedTexScale);
             SelectionDrawerUtility.CalculateSelectionBracketPositionsUI(Main.bracketLocs, thing, rect, SelectionDrawer.SelectTimes, size, 20 * cache.Scale);
-            DrawSelectionOverlayOnGUI(ref Main.bracketLocs, ref num);
+            DrawSelectionOverlayOnGUI(ref Main.bracketLocs, ref selectedTexScale);
         }
 
         // Copypasted - internal
         private static void DrawCaravanSelectionOverlayOnGUI(Caravan caravan, ref Rect rect, MoodCache cache)
         {
-            float num = 0.4f * cache.Scale;
-            Vector2 size = new Vector2(SelectionDrawerUtility.SelectedTexGUI.width * num, SelectionDrawerUtility.SelectedTexGUI.height * num);
+            float selectedTexScale = 0.4f * cache.Scale;
+            Vector2 size = new Vector2(SelectionDrawerUtility.SelectedTexGUI.width * selectedTexScale, SelectionDrawerUtility.SelectedTexGUI.height * selectedTexScale);
             SelectionDrawerUtility.CalculateSelectionBracketPositionsUI(Main.bracketLocs, caravan, rect, WorldSelectionDrawer.SelectTimes, size, 20 * cache.Scale);
-            DrawSelectionOverlayOnGUI(ref Main.bracketLocs, ref num);
+            DrawSelectionOverlayOnGUI(ref Main.bracketLocs, ref selectedTexScale);
         }
 
         // Copypasted - internal

@@ -35,13 +35,13 @@ namespace ColoredMoodBar13
 
             if (cache.HealthLevelPercent < 0.999f)
             {
-                GUI.DrawTexture(cache.LabelRect3, BaseContent.ClearTex);
-                GUI.DrawTexture(cache.LabelRect4, OverlayHealthTex);
+                GUI.DrawTexture(cache.HealthBarRect, BaseContent.ClearTex);
+                GUI.DrawTexture(cache.HealthBarFillRect, OverlayHealthTex);
             }
 
             GUI.color = cache.PawnNameColor;
             Text.Anchor = TextAnchor.UpperCenter;
-            GUI.Label(cache.LabelRect2, cache.PawnLabel, Text.CurFontStyle);
+            GUI.Label(cache.LabelTextRect, cache.PawnLabel, Text.CurFontStyle);
             if (cache.IsDrafted)
             {
                 GUI.DrawTexture(cache.DraftLine, BaseContent.WhiteTex);
