@@ -449,7 +449,6 @@ namespace ColoredMoodBar13
 			_width = Width;
 			_height = Height;
 			_thick = thick;
-			var texture = Texture;
 			var cols = new Color[Width * Height];
 			for (int i = 0; i < cols.Length; i++)
 			{
@@ -483,11 +482,10 @@ namespace ColoredMoodBar13
 					cols[j * Width + i] = Color.white;
 				}
 			}
-			texture.SetPixels(cols);
-			texture.Apply();
-			Texture = texture;
+			Texture.SetPixels(cols);
+			Texture.Apply();
 			_hasTexture = true;
-			return texture;
+			return Texture;
 		}
 	}
 }

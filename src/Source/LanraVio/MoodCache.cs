@@ -362,7 +362,7 @@ namespace ColoredMoodBar13
             var rect = new Rect(LabelRect.center.x - labelWidth / 2, (LabelRect.y - 2), labelWidth, 100);
             LabelTextRect = rect;
             float halfUIScale = Prefs.UIScale / 2f;
-            if ((Prefs.UIScale > 1f) && (Math.Abs((float)(halfUIScale - Mathf.Floor(halfUIScale))) > float.Epsilon))
+            if ((Prefs.UIScale > 1f) && (Math.Abs(halfUIScale - Mathf.Floor(halfUIScale)) > float.Epsilon))
             {
                 LabelTextRect.xMin = Widgets.AdjustCoordToUIScalingFloor(rect.xMin);
                 LabelTextRect.yMin = Widgets.AdjustCoordToUIScalingFloor(rect.yMin);
@@ -408,7 +408,7 @@ namespace ColoredMoodBar13
             var textRect = new Rect(rect.center.x - labelWidth / 2, (rect.y - 2), labelWidth, 100);
             var scaledTextRect = textRect;
             float halfUIScale = Prefs.UIScale / 2f;
-            if ((Prefs.UIScale > 1f) && (Math.Abs((float)(halfUIScale - Mathf.Floor(halfUIScale))) > float.Epsilon))
+            if ((Prefs.UIScale > 1f) && (Math.Abs(halfUIScale - Mathf.Floor(halfUIScale)) > float.Epsilon))
             {
                 scaledTextRect.xMin = Widgets.AdjustCoordToUIScalingFloor(textRect.xMin);
                 scaledTextRect.yMin = Widgets.AdjustCoordToUIScalingFloor(textRect.yMin);
@@ -484,12 +484,12 @@ namespace ColoredMoodBar13
             }
             if (colonist.InAggroMentalState)
             {
-                IconsToDraw.Add(new IconDrawCall(Main.Icon_MentalStateAggro, (colonist.MentalStateDef as Def).LabelCap));
+                IconsToDraw.Add(new IconDrawCall(Main.Icon_MentalStateAggro, colonist.MentalStateDef.LabelCap));
                 InAggroMentalState = true;
             }
             else if (colonist.InMentalState)
             {
-                IconsToDraw.Add(new IconDrawCall(Main.Icon_MentalStateNonAggro, (colonist.MentalStateDef as Def).LabelCap));
+                IconsToDraw.Add(new IconDrawCall(Main.Icon_MentalStateNonAggro, colonist.MentalStateDef.LabelCap));
                 InMentalState = true;
             }
             else if (RestUtility.InBed(colonist) && RestUtility.CurrentBed(colonist).Medical)
@@ -523,7 +523,7 @@ namespace ColoredMoodBar13
             }
             if (colonist.Inspired)
             {
-                IconsToDraw.Add(new IconDrawCall(Main.Icon_Inspired, (colonist.InspirationDef as Def).LabelCap));
+                IconsToDraw.Add(new IconDrawCall(Main.Icon_Inspired, colonist.InspirationDef.LabelCap));
             }
             if (colonist.IsSlaveOfColony)
             {
@@ -537,7 +537,7 @@ namespace ColoredMoodBar13
                 var role = ideo.GetRole(colonist);
                 if (role != null)
                 {
-                    IconsToDraw.Add(new IconDrawCall(role.Icon, null, new Color?(ideo.Color)));
+                    IconsToDraw.Add(new IconDrawCall(role.Icon, null, ideo.Color));
                     drewIdeoIcon = true;
                 }
             }
@@ -554,7 +554,7 @@ namespace ColoredMoodBar13
                 }
                 if (faction != null)
                 {
-                    IconsToDraw.Add(new IconDrawCall(faction.def.FactionIcon, null, new Color?(faction.Color)));
+                    IconsToDraw.Add(new IconDrawCall(faction.def.FactionIcon, null, faction.Color));
                 }
             }
         }
@@ -933,8 +933,8 @@ namespace ColoredMoodBar13
             {
                 var x = pos.x;
                 var y = pos.y;
-                var offset = new Vector2(46, 75);
-                return new Rect((float)(x + 1.0), (float)(y - (offset.y - 48.0) * Scale - 1.0), offset.x * Scale, offset.y * Scale).ContractedBy(1);
+                var offset = ColonistBarColonistDrawer.PawnTextureSize;
+                return new Rect(x + 1f, (float)(y - (offset.y - 48.0) * Scale - 1.0), offset.x * Scale, offset.y * Scale).ContractedBy(1);
             }
             else
             {
@@ -952,7 +952,7 @@ namespace ColoredMoodBar13
             var size = (float)Main.CGModSettings.GetField("PawnBoxHeight").GetValue(Main.CGModSettingsInstance);
             var portraitHeight = size * 1.630435f;
             var portraitSize = new Vector2(size, portraitHeight) * Scale;
-            var rect = new Rect((float)(x + 1.0), (float)(y - (portraitSize.y - BarSizeY) - 1.0), portraitSize.x, portraitSize.y).ContractedBy(1);
+            var rect = new Rect(x + 1f, (float)(y - (portraitSize.y - BarSizeY) - 1.0), portraitSize.x, portraitSize.y).ContractedBy(1);
             if (((float)Main.CGModSettings.GetField("PawnCameraOffsetZ").GetValue(Main.CGModSettingsInstance)) < 0 && portraitHeight < BarSizeY)
             {
                 var v = (Vector3)Main.CGColonistBarColonistDrawer.GetField("PawnTextureCameraOffset").GetValue(null);

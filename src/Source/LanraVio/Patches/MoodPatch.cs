@@ -412,7 +412,7 @@ namespace ColoredMoodBar13
             int angle = 90;
             for (int index = 0; index < 4; ++index)
             {
-                Widgets.DrawTextureRotated(bracketLocs[index], SelectionDrawerUtility.SelectedTexGUI, (float)angle, selectedTexScale);
+                Widgets.DrawTextureRotated(bracketLocs[index], SelectionDrawerUtility.SelectedTexGUI, angle, selectedTexScale);
                 angle += 90;
             }
         }
