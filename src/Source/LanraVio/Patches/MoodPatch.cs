@@ -290,15 +290,15 @@ namespace ColoredMoodBar13
                 {
                     Rect r = cache.RelationRect;
                     float h = 0f; // Shift along y/h
-                    float h2 = cache.RelationRect.height + 1;
+                    float rowHeight = cache.RelationRect.height + 1;
                     foreach (long id in cache.LoveRelations)
                     {
                         LoveRelation l = Main.LoveRelations[id];
-                        Rect r2 = h == 0f ? r : new Rect(r.x, r.y + h, r.width, r.height);
+                        Rect iconRect = h == 0f ? r : new Rect(r.x, r.y + h, r.width, r.height);
                         GUI.color = l.Color.ToTransparent(cache.EntryRectAlpha);
-                        GUI.DrawTexture(r2, l.Def == PawnRelationDefOf.Spouse ? Main.rings : Main.heart, ScaleMode.ScaleToFit);
+                        GUI.DrawTexture(iconRect, l.Def == PawnRelationDefOf.Spouse ? Main.rings : Main.heart, ScaleMode.ScaleToFit);
 
-                        h += h2; //shift next texture
+                        h += rowHeight; //shift next texture
                     }
                     GUI.color = oldColor;
                 }
